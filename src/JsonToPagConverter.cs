@@ -44,11 +44,13 @@ namespace EvvaTia
                     for (int i=0; i<listObj.Count; i++)
                     {
                         Objet obj  = listObj[i];
-                        var writer = new StreamWriter(getPathInsideDir(projectDirPath, obj.PropertyBag.FindValue("fileName")),false);
-                        writer.Write(getPagHeader(ref LMProject));
-                        writer.Write(getCompleteObjInnerPag(ref obj, ref LMProject));
-                        writer.Flush();
-                        writer.Close();
+                        using (var writer = new StreamWriter(getPathInsideDir(projectDirPath, obj.PropertyBag.FindValue("fileName")),false))
+                        {
+                            writer.Write(getPagHeader(ref LMProject));
+                            writer.Write(getCompleteObjInnerPag(ref obj, ref LMProject));
+                            writer.Flush();
+                            writer.Close();
+                        }
                     }
                 }
                 else
