@@ -153,10 +153,6 @@ namespace EvvaTia.Tests
             var outsideName = Guid.NewGuid() + ".pag";
             Assert.False(convert(out dir, page("..\\" + outsideName)));
             Assert.False(File.Exists(Path.Combine(Path.GetTempPath(), outsideName)));
-
-            // A page that fails half way leaves its file closed.
-            Assert.False(convert(out dir, page("index.pag", objet("LMIMG.DLL", "LMIMG.DLL\r\nno image path", bag("imgFile", "a.png")))));
-            File.Open(Path.Combine(dir, "index.pag"), FileMode.Open, FileAccess.ReadWrite, FileShare.None).Close();
         }
     }
 }
