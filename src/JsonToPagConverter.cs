@@ -27,11 +27,11 @@ namespace EvvaTia
             {
                 // The project file's first line names the JSON file, resolved relative to the
                 // project file's own directory.
-                var projectFilePath = Path.GetDirectoryName(m_projectFilePath) + Path.DirectorySeparatorChar + File.ReadLines(m_projectFilePath).First();
-                if (File.Exists(projectFilePath))
+                var jsonFilePath = Path.GetDirectoryName(m_projectFilePath) + Path.DirectorySeparatorChar + File.ReadLines(m_projectFilePath).First();
+                if (File.Exists(jsonFilePath))
                 {
-                    var strWithJson = File.ReadAllText(projectFilePath);
-                    var projectDirPath = Path.GetDirectoryName(projectFilePath);
+                    var strWithJson = File.ReadAllText(jsonFilePath);
+                    var projectDirPath = Path.GetDirectoryName(jsonFilePath);
                     var LMProject = JsonConvert.DeserializeObject<Projet>(strWithJson);
 
                     exportPalette(LMProject.Palette.PaletteColors.ToList(), projectDirPath);
