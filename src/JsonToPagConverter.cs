@@ -267,21 +267,21 @@ namespace EvvaTia
             {
                 // Image objects must contain ".\images\" followed later by a line break, or
                 // Substring throws; the text before it is kept and the file name is replaced.
-                var date = obj.InnerPag.Substring(0, obj.InnerPag.ToLower().IndexOf(".\\images\\"));
-                var images = obj.InnerPag.Substring(obj.InnerPag.ToLower().IndexOf(".\\images\\"));
-                var select = obj.PropertyBag.FindByName("imgFile").Value;
-                if (select == "")
+                var imgInnerPag = obj.InnerPag.Substring(0, obj.InnerPag.ToLower().IndexOf(".\\images\\"));
+                var fromImagesDir = obj.InnerPag.Substring(obj.InnerPag.ToLower().IndexOf(".\\images\\"));
+                var imgFile = obj.PropertyBag.FindByName("imgFile").Value;
+                if (imgFile == "")
                 {
                     // With no selected image file, the first mask entry is used instead.
                     var masks = obj.GetMask();
-                    date += masks[0];
+                    imgInnerPag += masks[0];
                 }
                 else {
-                    date += select;
+                    imgInnerPag += imgFile;
                 }
-                date = date.Replace("/", "\\");
-                date += images.Substring(images.IndexOf("\r\n"));
-                obj.InnerPag = date ;
+                imgInnerPag = imgInnerPag.Replace("/", "\\");
+                imgInnerPag += fromImagesDir.Substring(fromImagesDir.IndexOf("\r\n"));
+                obj.InnerPag = imgInnerPag ;
             }
             else if (obj.Type == "LMPANEL.DLL" && obj.InnerPag.Contains("m_BodyBGFilename"))
             {
