@@ -206,15 +206,15 @@ namespace EvvaTia
         {
             // Tokens are split on "__"; only tokens holding a "COLOR" part are replaced, index 3
             // naming the palette slot and index 4 the channel.
-            string[] test = Regex.Split(m.ToString(),"__");
+            string[] tokenParts = Regex.Split(m.ToString(),"__");
 
-            if (test.Contains("COLOR"))
+            if (tokenParts.Contains("COLOR"))
             {
                 var valColorAtIdx = "";
                 PaletteColor pal = null;
                 // Only the first four palette entries can be referenced; an unknown slot leaves
                 // pal null and the channel switch then throws.
-                switch (test[3])
+                switch (tokenParts[3])
                 {
                     case "BackgroundColor1":
                         pal = palettesColors[0];
@@ -229,7 +229,7 @@ namespace EvvaTia
                         pal = palettesColors[3];
                         break;
                 }
-                switch (test[4])
+                switch (tokenParts[4])
                 {
                     case "R":
                         valColorAtIdx = (pal.R).ToString();
