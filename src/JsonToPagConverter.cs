@@ -202,7 +202,7 @@ namespace EvvaTia
             }
             return objWebTextInnerPag;
         }
-        private String replaceColor(Match m, List<PaletteColor> palettesColors)
+        private String replaceColor(Match m, List<PaletteColor> paletteColors)
         {
             // Tokens are split on "__"; only tokens holding a "COLOR" part are replaced, index 3
             // naming the palette slot and index 4 the channel.
@@ -217,16 +217,16 @@ namespace EvvaTia
                 switch (tokenParts[3])
                 {
                     case "BackgroundColor1":
-                        pal = palettesColors[0];
+                        pal = paletteColors[0];
                         break;
                     case "BackgroundColor2":
-                        pal = palettesColors[1];
+                        pal = paletteColors[1];
                         break;
                     case "BackgroundColor3":
-                        pal = palettesColors[2];
+                        pal = paletteColors[2];
                         break;
                     case "BackgroundColor4":
-                        pal = palettesColors[3];
+                        pal = paletteColors[3];
                         break;
                 }
                 switch (tokenParts[4])
