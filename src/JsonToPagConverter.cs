@@ -357,10 +357,10 @@ namespace EvvaTia
             // The template is read from beside the running assembly, and its placeholders are
             // replaced with the project's version and default page.
             var templateWcxFilePath = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) + Path.DirectorySeparatorChar + @"WcEmptyProject\wcx_template.lwc";
-            var m_xmlNode = File.ReadAllText(templateWcxFilePath);
-            m_xmlNode = m_xmlNode.Replace("WCX_STR_DEFAULT_VERSION", projet.Version);
-            m_xmlNode = m_xmlNode.Replace("WCX_STR_DEFAULT_PAG", projet.DefaultPageName);
-            File.WriteAllText(m_projectFilePath, m_xmlNode);
+            var templateText = File.ReadAllText(templateWcxFilePath);
+            templateText = templateText.Replace("WCX_STR_DEFAULT_VERSION", projet.Version);
+            templateText = templateText.Replace("WCX_STR_DEFAULT_PAG", projet.DefaultPageName);
+            File.WriteAllText(m_projectFilePath, templateText);
         }
 
         /// <summary>
