@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Linq.Expressions;
 using System.Reflection;
 using System.Collections.Generic;
 using EvvaTiaCommon;
@@ -87,13 +86,12 @@ namespace EvvaTia
         {
             // Turns "rgba(255, 0, 16, 0.5)" into "ARGB:7FFF0010"; alpha is scaled by 255 and
             // truncated, so 0.5 gives 127. Input that does not match passes through unchanged.
-            var transformationRGBAToARGB = Regex.Replace(bgColor, @"rgba[(]([0-9]+)\W+([0-9]+)\W+([0-9]+)\W+(.+)[)]", delegate (Match m ) {
+            return Regex.Replace(bgColor, @"rgba[(]([0-9]+)\W+([0-9]+)\W+([0-9]+)\W+(.+)[)]", delegate (Match m ) {
                 return "ARGB:" + ((int)(double.Parse(m.Groups[4].ToString(), CultureInfo.InvariantCulture) * 255)).ToString("X2")
                             +int.Parse(m.Groups[1].ToString()).ToString("X2")
                             +int.Parse(m.Groups[2].ToString()).ToString("X2")
                             +int.Parse(m.Groups[3].ToString()).ToString("X2");
             });
-            return transformationRGBAToARGB;
         }
 
         private string getPageInnerPag(ref Objet page)
