@@ -354,7 +354,7 @@ namespace EvvaTia
         {
             // The template is read from beside the running assembly, and its placeholders are
             // replaced with the project's version and default page.
-            var templateWcxFilePath = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) + Path.DirectorySeparatorChar + @"WcEmptyProject\wcx_template.lwc";
+            var templateWcxFilePath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + Path.DirectorySeparatorChar + @"WcEmptyProject\wcx_template.lwc";
             var templateText = File.ReadAllText(templateWcxFilePath);
             templateText = templateText.Replace("WCX_STR_DEFAULT_VERSION", projet.Version);
             templateText = templateText.Replace("WCX_STR_DEFAULT_PAG", projet.DefaultPageName);
